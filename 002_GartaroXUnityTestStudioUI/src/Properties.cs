@@ -378,7 +378,7 @@ namespace Gartaro.XUnity.TestStudioUI
 				ClearAddedUnitTestingTasks = bool.Parse(val.ToString());
 				val = key.GetValue(TestAfterBuildValueName, false);
 				TestAfterBuild = bool.Parse(val.ToString());
-				val = key.GetValue(DisplayLoadingErrorsValueName, true);
+				val = key.GetValue(DisplayLoadingErrorsValueName, false);
 				DisplayLoadingErrors = bool.Parse(val.ToString());
 				// This defaults to true while TestAfterBuild defaults to false, so on first use
 				// "all tests" starts checked but stays disabled until test-after-build is turned
