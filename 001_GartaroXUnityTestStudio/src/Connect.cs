@@ -246,7 +246,7 @@ namespace Gartaro.XUnity.TestStudio
 
 			try
 			{
-				this.applicationObject = (DTE) application;
+				this.applicationObject = (_DTE) application;
 				this.addInInstance = (AddIn) addInInst;
 				
 				// Hook up the configuration change command while the UI is set up.
@@ -269,6 +269,12 @@ namespace Gartaro.XUnity.TestStudio
 						this.OnConfigurationChanges);
 					this.cmdChangeConfigEvents.AfterExecute +=
 						this.cmdChangeConfigurationHandler;
+
+					// Create the add-in's commands and its toolbar.
+					UIManager setupManager = new UIManager(applicationObject,
+						addInInstance, GlobalStrings.ResourceName, CommandPrefix);
+					setupManager.CreateCommands();
+					setupManager.CreateCommandBars();
 				}
 
 				// Things to do at load time.
@@ -307,11 +313,21 @@ namespace Gartaro.XUnity.TestStudio
 				UIManager.RebindApplicationObject((Windows) obj);
 
 				// Let us create the low-level graphical user interface manager.
-				this.uiManager = new UIManager(addInInst, applicationObject,
-					UIManager.MapCategoriesToImageIndices);
+				this.uiManager = new UIManager(applicationObject, addInInstance,
+					GlobalStrings.ResourceName, CommandPrefix);
+				this.uiManager.CreateTestResultPane();
 
 				// Let us obtain the associated automation to the current model.
-				this.configTester = new BuildConfigurationTester();
+				this.configTester = new BuildConfigurationTester(applicationObject);
+
+				// Route test results to the results pane and the task list, and
+				// selection changes to the commands' status.
+				this.configTester.TestExecutionMessage += 
+					new OutputMessageDelegate(this.TestExecutionMsgHandler);
+				this.configTester.TestExecutionTask += 
+					new TaskAdditionDelegate(this.TestExecutionTaskHandler);
+				this.uiManager.HierarchyToolWindow.OnTestSelectionChanged += 
+					new TestSelectionChangedDelegate(this.TestSelectionChangedHandler);
 
 				// Hook up for solution events.
 				this.solutionEvents = applicationObject.Events.SolutionEvents;
@@ -1370,10 +1386,24 @@ namespace Gartaro.XUnity.TestStudio
 		}
 
 		/// <summary>
-		/// Placeholder for importing a saved profile; currently it does nothing.
+		/// Imports the profile that earlier versions kept in the solution's
+		/// globals into the solution's test configuration; a solution without
+		/// one is left untouched.
 		/// </summary>
 		private void ImportProfile() 
 		{
+			Globals globals = this.applicationObject.Solution.Globals;
+			foreach (string variable in new string[] {
+				TestProfileManager.SelectionStateVar, TestProfileManager.ExpansionStateVar })
+			{
+				if (globals.VariableExists[variable] 
+					&& globals[variable].ToString().Length > 0)
+				{
+					this.uiManager.DisplayStatusBarMessage("strMsgImportingProfile");
+					TestProfileManager.ImportProfile(this.applicationObject.Solution);
+					return;
+				}
+			}
 		}
 		#endregion
 	}

@@ -176,8 +176,8 @@ namespace Gartaro.XUnity.TestStudio
 	public sealed class TestProfileManager
 	{
 		public const string DefaultProfileName = @"@default";
-		private const string SelectionStateVar = @"SelectionState";
-		private const string ExpansionStateVar = @"ExpansionState";
+		internal const string SelectionStateVar = @"SelectionState";
+		internal const string ExpansionStateVar = @"ExpansionState";
 		private const string TEST_CONFIGURATION_FILE_EXT = @"testconfig";
 		private static XmlSerializer _serializer = null;
 		
@@ -240,9 +240,9 @@ namespace Gartaro.XUnity.TestStudio
 			SolutionTestSelection profile = null;
 			TreeExpansionStatus expansionStatus = null;
 			
-			if(devGlobals.get_VariableExists(SelectionStateVar))
+			if(devGlobals.VariableExists[SelectionStateVar])
 			{
-				string rawProfileData = devGlobals.get_VariableValue(SelectionStateVar).ToString();
+				string rawProfileData = devGlobals[SelectionStateVar].ToString();
 				if(rawProfileData.Length>0)
 				{
 					profile = new SolutionTestSelection();
@@ -250,9 +250,9 @@ namespace Gartaro.XUnity.TestStudio
 				}
 			}
 			
-			if(devGlobals.get_VariableExists(ExpansionStateVar))
+			if(devGlobals.VariableExists[ExpansionStateVar])
 			{
-				string rawExpansionState = devGlobals.get_VariableValue(ExpansionStateVar).ToString();
+				string rawExpansionState = devGlobals[ExpansionStateVar].ToString();
 				if(rawExpansionState.Length>0)
 				{
 					expansionStatus = new TreeExpansionStatus();
@@ -285,11 +285,11 @@ namespace Gartaro.XUnity.TestStudio
 		{
 			Globals devGlobals = solution.Globals;
 			
-			devGlobals.set_VariableValue(SelectionStateVar, string.Empty);
-			devGlobals.set_VariableValue(ExpansionStateVar, string.Empty);
+			devGlobals[SelectionStateVar] = string.Empty;
+			devGlobals[ExpansionStateVar] = string.Empty;
 			
-			devGlobals.set_VariablePersists(SelectionStateVar, false);
-			devGlobals.set_VariablePersists(ExpansionStateVar, false);
+			devGlobals.VariablePersists[SelectionStateVar] = false;
+			devGlobals.VariablePersists[ExpansionStateVar] = false;
 			
 			//
 			// Force details of the solution be saved

@@ -86,6 +86,17 @@ namespace Gartaro.XUnity.TestStudio
 		#endregion
 
 		#region Construction/Destruction
+		// The IDE's windows collection, through which the add-in works with the IDE.
+		private static EnvDTE.Windows _IDEWindows;
+
+		/// <summary>
+		/// Binds the add-in to the windows collection of the IDE's application object.
+		/// </summary>
+		public static void RebindApplicationObject(EnvDTE.Windows windows)
+		{
+			_IDEWindows = windows;
+		}
+
 		public UIManager(EnvDTE._DTE DTEInstance, EnvDTE.AddIn AddInInstance, 
 			string resName, string cmdPrefix)
 		{
@@ -94,7 +105,7 @@ namespace Gartaro.XUnity.TestStudio
 			_DTEInstance	= DTEInstance;
 			_AddInInstance	= AddInInstance;
 			_commands		= DTEInstance.Commands;
-			_commandBars	= DTEInstance.CommandBars;
+			_commandBars	= (CommandBars) DTEInstance.CommandBars;
 			_treeView		= new TestTreeView(_DTEInstance, _AddInInstance, this);
 			_progressBar	= new ProgressBarWrapper(_DTEInstance);
 			_taskList		= (TaskList) _DTEInstance.Windows.Item(
@@ -656,7 +667,7 @@ namespace Gartaro.XUnity.TestStudio
 				_commandBar = null;
 				// The bar is looked up again by name for removal because the cached reference has
 				// just been released.
-				_DTEInstance.Commands.RemoveCommandBar(_DTEInstance.CommandBars[CommandBarName]);
+				_DTEInstance.Commands.RemoveCommandBar(((CommandBars) _DTEInstance.CommandBars)[CommandBarName]);
 			}
 			catch (Exception e)
 			{
@@ -690,10 +701,10 @@ namespace Gartaro.XUnity.TestStudio
 			// of the round trip is wanted.
 			try 
 			{
-				_DTEInstance.CommandBars["Debug"].Visible = 
-					!_DTEInstance.CommandBars["Debug"].Visible;
-				_DTEInstance.CommandBars["Debug"].Visible = 
-					!_DTEInstance.CommandBars["Debug"].Visible;
+				((CommandBars) _DTEInstance.CommandBars)["Debug"].Visible = 
+					!((CommandBars) _DTEInstance.CommandBars)["Debug"].Visible;
+				((CommandBars) _DTEInstance.CommandBars)["Debug"].Visible = 
+					!((CommandBars) _DTEInstance.CommandBars)["Debug"].Visible;
 			}
 			catch (Exception)
 			{
@@ -746,7 +757,7 @@ namespace Gartaro.XUnity.TestStudio
 			{
 				// The indexer throws when no such bar exists; that is treated as "not found" and
 				// the bar is created below.
-				popupCommandBar = _DTEInstance.CommandBars[PopupCommandBarName];
+				popupCommandBar = ((CommandBars) _DTEInstance.CommandBars)[PopupCommandBarName];
 			}
 			catch (Exception)
 			{
@@ -757,7 +768,7 @@ namespace Gartaro.XUnity.TestStudio
 			{
 				// Created as a temporary popup (last argument true), so it is not kept between IDE
 				// sessions.
-				popupCommandBar = (CommandBar)_DTEInstance.CommandBars.Add(PopupCommandBarName, MsoBarPosition.msoBarPopup, false, true);
+				popupCommandBar = (CommandBar)((CommandBars) _DTEInstance.CommandBars).Add(PopupCommandBarName, MsoBarPosition.msoBarPopup, false, true);
 
 				try 
 				{
@@ -776,12 +787,19 @@ namespace Gartaro.XUnity.TestStudio
 					try 
 					{
 						Image image = Image.FromStream(stream);
-						navigateButton.Picture = (IPictureDisp)PictureConverter.IPictureDispFromImage(
-							image);
-						// The cast assumes the embedded resource decodes to a Bitmap, which a .bmp
-						// stream does.
-						Bitmap bitmap = (Bitmap)image;
-						navigateButton.Mask = (IPictureDisp)PictureConverter.CreateMaskFromBitmap(bitmap);
+						// Mono has no OLE picture conversion; the button then keeps only its caption.
+						try
+						{
+							navigateButton.Picture = (IPictureDisp)PictureConverter.IPictureDispFromImage(
+								image);
+							// The cast assumes the embedded resource decodes to a Bitmap, which a .bmp
+							// stream does.
+							Bitmap bitmap = (Bitmap)image;
+							navigateButton.Mask = (IPictureDisp)PictureConverter.CreateMaskFromBitmap(bitmap);
+						}
+						catch (NotImplementedException)
+						{
+						}
 					}
 					finally
 					{
@@ -792,7 +810,7 @@ namespace Gartaro.XUnity.TestStudio
 				{
 					// On any failure the half-built popup is deleted before rethrowing, so the
 					// next call starts from scratch instead of finding a bar without its button.
-					_DTEInstance.CommandBars[PopupCommandBarName].Delete();
+					((CommandBars) _DTEInstance.CommandBars)[PopupCommandBarName].Delete();
 					throw;
 				}
 			}
