@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Reflection;
 using Gartaro.XUnity.UnitTestDevelopmentKit;
 
@@ -22,6 +23,14 @@ namespace Gartaro.XUnity.Runtime
 
 			_target = Assembly.LoadFrom(path);
 			_suites = new TestSuiteCollection();
+			FindSuites();
+		}
+
+		/// <summary>
+		/// Kept apart from the constructor, so that the kit is needed only once the target loaded.
+		/// </summary>
+		private void FindSuites()
+		{
 			foreach(Type type in _target.GetTypes())
 			{
 				// A suite is a public concrete TestSuite that can be built without arguments.
@@ -33,6 +42,10 @@ namespace Gartaro.XUnity.Runtime
 			}
 		}
 
+		/// <summary>
+		/// An assembly already loaded, or else one beside the runtime (the kit, for a target
+		/// that does not hold it).
+		/// </summary>
 		private static Assembly ResolveLoadedAssembly(object sender, ResolveEventArgs args)
 		{
 			foreach(Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
@@ -42,7 +55,8 @@ namespace Gartaro.XUnity.Runtime
 					return loaded;
 				}
 			}
-			return null;
+			string beside = Path.Combine(Path.GetDirectoryName(typeof(AssemblyTestLocator).Assembly.Location), new AssemblyName(args.Name).Name + ".dll");
+			return File.Exists(beside) ? Assembly.LoadFrom(beside) : null;
 		}
 
 		public TestSuiteCollection TestSuites
