@@ -111,21 +111,36 @@ namespace Gartaro.XUnity.Tests
 		[Fact]
 		public void LoadErrorsAreReportedOnlyWhenTheSettingSaysSo()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "xunity-missing-target");
-			Directory.CreateDirectory(Path.Combine(folder, "Missing"));
-			File.WriteAllText(Path.Combine(folder, "Missing", "Missing.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"></Project>");
-			File.WriteAllText(Path.Combine(folder, "Missing.sln"),
-				"Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Missing\", \"Missing\\Missing.csproj\", \"{8D1E9C5A-0B1B-4C39-9E7C-3C51D0C8E0A1}\"\nEndProject\n" +
-				"Global\n\tGlobalSection(SolutionConfigurationPlatforms) = preSolution\n\t\tDebug|Any CPU = Debug|Any CPU\n\tEndGlobalSection\nEndGlobal\n");
 			foreach(bool display in new[] { false, true })
 			{
 				Ide.Settings(displayLoadErrors: display);
 				using(Ide ide = new Ide())
 				using(Dialogs dialogs = new Dialogs())
 				{
-					ide.Run("File.OpenSolution", Path.Combine(folder, "Missing.sln"));
-					Assert.Equal(display ? new[] { "A test target is missing:\r\n\r\n" + Path.Combine(folder, "Missing", "bin", "Debug", "Missing.dll") + "\r\n\r\nBuild its project to create it." } : new string[0], dialogs.Messages);
+					ide.OpenExample();
+					Assert.Equal(display ? new[] { "A test target is missing:\r\n\r\n" + Path.Combine(Example.Folder, "Native", "Debug", "Native.dll") + "\r\n\r\nBuild its project to create it." } : new string[0],
+						dialogs.Messages);
 				}
+			}
+		}
+
+		[Fact]
+		public void VisualCppTargetIsLookedForInItsOutputDirectory()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "xunity-vc-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Directory.CreateDirectory(Path.Combine(folder, "Native"));
+			File.WriteAllText(Path.Combine(folder, "Native", "Native.vcproj"), File.ReadAllText(Path.Combine(Example.Folder, "Native", "Native.vcproj"))
+				.Replace("OutputDirectory=\"Debug\"", "OutputDirectory=\"" + Path.Combine(folder, "out") + "\""));
+			File.WriteAllText(Path.Combine(folder, "Native.sln"), "Project(\"{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}\") = \"Native\", \"Native\\Native.vcproj\", \"{3F1A2B7C-5D4E-4F60-8A9B-0C1D2E3F4A5B}\"\nEndProject\n"
+				+ "Global\n\tGlobalSection(SolutionConfigurationPlatforms) = preSolution\n\t\tDebug|Any CPU = Debug|Any CPU\n\t\tRelease|Any CPU = Release|Any CPU\n\tEndGlobalSection\nEndGlobal\n");
+			Ide.Settings(displayLoadErrors: true);
+			using(Ide ide = new Ide())
+			using(Dialogs dialogs = new Dialogs())
+			{
+				ide.Run("File.OpenSolution", Path.Combine(folder, "Native.sln"));
+				ide.Run("Build.SolutionConfigurations", "Release");
+				Assert.Equal(new[] { Path.Combine(folder, "out", "Native.dll"), Path.Combine(folder, "Native", "Release", "Native.dll") },
+					dialogs.Messages.Select(m => m.Split(new[] { "\r\n" }, StringSplitOptions.None)[2]));
 			}
 		}
 	}

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Gartaro.XUnity.Runtime;
+using Gartaro.XUnity.TestStudio;
 using Xunit;
 
 namespace Gartaro.XUnity.Tests
@@ -106,6 +108,30 @@ namespace Gartaro.XUnity.Tests
 				Assert.Equal(
 					_locator.TestSuites.Cast<TestSuiteInstance>().SelectMany(s => s.Tests.Cast<TestInstance>().Select(t => s.GetHashCode() + ":" + t.GetHashCode())),
 					reloaded.TestSuites.Cast<TestSuiteInstance>().SelectMany(s => s.Tests.Cast<TestInstance>().Select(t => s.GetHashCode() + ":" + t.GetHashCode())));
+			}
+		}
+
+		[Fact]
+		public void TargetIsReloadedOnlyWhenRebuilt()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "xunity-target-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Directory.CreateDirectory(folder);
+			foreach(string file in Directory.GetFiles(Path.GetDirectoryName(Example.TestAssembly), "*.dll"))
+			{
+				File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+			}
+			string path = Path.Combine(folder, "Calculator.Tests.dll");
+			using(TestTarget target = new TestTarget(path, "Calculator.Tests", "Calculator.Tests.csproj", "Debug"))
+			{
+				int loads = 0;
+				target.OnTargetLoaded += loaded => loads++;
+				target.Load();
+				target.ReloadIfOutdated();
+				Assert.Equal(1, loads);
+				File.SetLastWriteTime(path, DateTime.Now.AddMinutes(1));
+				target.ReloadIfOutdated();
+				Assert.Equal(2, loads);
+				Assert.Equal(3, target.ContainedTests.TestSuites.Count);
 			}
 		}
 	}

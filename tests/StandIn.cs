@@ -46,11 +46,35 @@ namespace Gartaro.XUnity.Tests
 		/// <summary>
 		/// Opens the example solution, without a saved test configuration, and shows its hierarchy.
 		/// </summary>
-		public void OpenExample()
+		public void OpenExample(string folder = null)
 		{
-			File.Delete(Path.Combine(Example.Folder, "Examples.testconfig"));
-			Run("File.OpenSolution", Path.Combine(Example.Folder, "Examples.sln"));
+			folder = folder ?? Example.Folder;
+			File.Delete(Path.Combine(folder, "Examples.testconfig"));
 			Run("XUnity.TestStudio.ShowTestHierarchy");
+			Run("File.OpenSolution", Path.Combine(folder, "Examples.sln"));
+		}
+
+		/// <summary>
+		/// The text of the tree: a line a node, indented by depth, "-" for an unchecked node and
+		/// "+" for an expanded one.
+		/// </summary>
+		public string TreeText
+		{
+			get
+			{
+				System.Text.StringBuilder text = new System.Text.StringBuilder();
+				Action<TreeNodeCollection, string> add = null;
+				add = (nodes, indent) =>
+				{
+					foreach(TreeNode node in nodes)
+					{
+						text.Append(indent + (node.Checked ? "" : "-") + (node.IsExpanded ? "+" : "") + node.Text + "\n");
+						add(node.Nodes, indent + "  ");
+					}
+				};
+				add(Tree.Nodes, "");
+				return text.ToString();
+			}
 		}
 
 		public TreeView Tree
@@ -108,7 +132,7 @@ namespace Gartaro.XUnity.Tests
 		private readonly Timer _timer = new Timer();
 		public readonly List<string> Messages = new List<string>();
 
-		public Dialogs(DialogResult answer = DialogResult.OK)
+		public Dialogs(DialogResult answer = DialogResult.OK, Action<Form> fill = null)
 		{
 			_timer.Interval = 50;
 			_timer.Tick += delegate
@@ -117,6 +141,10 @@ namespace Gartaro.XUnity.Tests
 				{
 					FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 					Messages.Add(null != text ? (string)text.GetValue(form) : form.Text);
+					if(null != fill)
+					{
+						fill(form);
+					}
 					form.DialogResult = answer;
 					form.Close();
 				}

@@ -82,6 +82,7 @@ namespace Gartaro.XUnity.Tests
 			Assert.Equal("TsCCScC", Checks(tree));
 			Assert.Equal(0, changes);
 			tree.UnlockAutoChecking();
+			Assert.Equal("TsccScC", Checks(tree));
 			Assert.Equal(1, changes);
 		}
 	}

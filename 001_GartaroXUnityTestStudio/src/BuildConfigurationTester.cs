@@ -356,11 +356,7 @@ namespace Gartaro.XUnity.TestStudio {
     public void RemoveProject(Project project) {
       try {
         IProjectAdapter adapter = ProjectAdapterFactory.CreateAdapter(project);
-        if ( _mapping.Contains(adapter.UniqueName) ) {
-          foreach ( TestTarget target in _mapping[adapter.UniqueName] ) {
-            target.Dispose();
-          }
-        }
+        // The mapping disposes the targets once its handlers have seen them.
         _mapping.Remove(adapter.UniqueName);
         UpdateHierarchyAvailability();
       }

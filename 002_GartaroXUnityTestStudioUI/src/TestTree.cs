@@ -74,7 +74,8 @@ namespace Gartaro.XUnity.TestStudioUI
 		}
 
 		/// <summary>
-		/// Check marks changed while locked are announced once, when the last lock goes.
+		/// When the last lock goes, check marks changed while locked are brought in line with the
+		/// automatic checking and announced once.
 		/// </summary>
 		public void UnlockAutoChecking()
 		{
@@ -82,7 +83,41 @@ namespace Gartaro.XUnity.TestStudioUI
 			if(0 == _autoCheckingLocks && _changedWhileLocked)
 			{
 				_changedWhileLocked = false;
+				_autoChecking = true;
+				try
+				{
+					ApplyAutoChecking(this.treeView.Nodes);
+				}
+				finally
+				{
+					_autoChecking = false;
+				}
 				RaiseSelectionChanged();
+			}
+		}
+
+		/// <summary>
+		/// Nothing below an unchecked node is checked, and a node with children is checked while
+		/// any of them is.
+		/// </summary>
+		private static void ApplyAutoChecking(TreeNodeCollection nodes)
+		{
+			foreach(TreeNode node in nodes)
+			{
+				if(node.Checked && 0 < node.Nodes.Count)
+				{
+					ApplyAutoChecking(node.Nodes);
+					bool anyChecked = false;
+					foreach(TreeNode child in node.Nodes)
+					{
+						anyChecked |= child.Checked;
+					}
+					node.Checked = anyChecked;
+				}
+				else
+				{
+					CheckChildren(node);
+				}
 			}
 		}
 

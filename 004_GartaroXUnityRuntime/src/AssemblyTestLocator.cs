@@ -55,7 +55,8 @@ namespace Gartaro.XUnity.Runtime
 					return loaded;
 				}
 			}
-			string beside = Path.Combine(Path.GetDirectoryName(typeof(AssemblyTestLocator).Assembly.Location), new AssemblyName(args.Name).Name + ".dll");
+			string runtime = new Uri(typeof(AssemblyTestLocator).Assembly.CodeBase).LocalPath;
+			string beside = Path.Combine(Path.GetDirectoryName(runtime), new AssemblyName(args.Name).Name + ".dll");
 			return File.Exists(beside) ? Assembly.LoadFrom(beside) : null;
 		}
 

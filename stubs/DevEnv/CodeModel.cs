@@ -16,9 +16,9 @@ namespace DevEnv
 
 	public class CodeModel
 	{
-		public CodeModel(DTE dte, string[] files)
+		public CodeModel(DTE dte, string language, string[] files)
 		{
-			Language = CodeModelLanguageConstants.vsCMLanguageCSharp;
+			Language = language;
 			CodeElements = new CodeElements();
 			foreach(string file in files)
 			{

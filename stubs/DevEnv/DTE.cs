@@ -3,6 +3,7 @@
 // catches and logs what the add-in's event handlers throw, as the IDE ignores failing event sinks.
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using EnvDTE;
@@ -73,6 +74,13 @@ namespace DevEnv
 				case "File.OpenSolution": OpenSolution(CommandArgs.Trim('"')); break;
 				case "File.CloseSolution": CloseSolution(); break;
 				case "File.Exit": Quit(); break;
+				case "File.AddExistingProject": AddProject(CommandArgs.Trim('"')); break;
+				case "Project.Remove": RemoveProject(CommandArgs.Trim('"')); break;
+				case "Build.BuildSolution": Build("build", vsBuildAction.vsBuildActionBuild); break;
+				case "Build.RebuildSolution": Build("build --no-incremental", vsBuildAction.vsBuildActionRebuildAll); break;
+				case "Build.CleanSolution": Build("clean", vsBuildAction.vsBuildActionClean); break;
+				case "Build.SolutionConfigurations": ChangeConfiguration(CommandArgs); break;
+				case "Tools.Options": Form.ShowOptions(); break;
 				default: Commands.Find(CommandName).Run(CommandArgs); break;
 			}
 			Form.RefreshBars();
@@ -99,8 +107,72 @@ namespace DevEnv
 				return false;
 			}
 			Fire(Events.SolutionEvents.BeforeClosing);
+			if(!Solution.Saved)
+			{
+				Solution.SaveGlobals();
+			}
 			Solution.Close();
 			return true;
+		}
+
+		public void AddProject(string fileName)
+		{
+			Uri solution = new Uri(Solution.FileName);
+			Project project = new Project(this, Uri.UnescapeDataString(solution.MakeRelativeUri(new Uri(Path.GetFullPath(fileName))).ToString()).Replace('/', '\\'));
+			Solution.Projects.Add(project);
+			Fire(Events.SolutionEvents.ProjectAdded, ComProxy.Wrap(project));
+		}
+
+		public void RemoveProject(string name)
+		{
+			foreach(Project project in Solution.Projects)
+			{
+				if(project.Name == name)
+				{
+					Solution.Projects.Remove(project);
+					Fire(Events.SolutionEvents.ProjectRemoved, ComProxy.Wrap(project));
+					return;
+				}
+			}
+			throw new ArgumentException("No project named " + name);
+		}
+
+		/// <summary>
+		/// Builds or cleans the C# projects of the solution for the active configuration with the
+		/// .NET SDK (it builds no Visual C++ project), then tells that the build is done.
+		/// </summary>
+		private void Build(string verb, vsBuildAction action)
+		{
+			foreach(Project project in Solution.Projects)
+			{
+				if(!project.IsVC)
+				{
+					ProcessStartInfo start = new ProcessStartInfo("dotnet", verb + " \"" + project.FullName + "\" -nologo -c " + Solution.SolutionBuild.ActiveConfiguration.Name);
+					start.UseShellExecute = false;
+					start.RedirectStandardOutput = true;
+					using(System.Diagnostics.Process build = System.Diagnostics.Process.Start(start))
+					{
+						Output.Item("Build").OutputString(build.StandardOutput.ReadToEnd());
+						build.WaitForExit();
+					}
+				}
+			}
+			Fire(Events.BuildEvents.OnBuildDone, vsBuildScope.vsBuildScopeSolution, action);
+		}
+
+		/// <summary>
+		/// Switches the active configuration, as the configuration box of the IDE's build
+		/// toolbar does with its command.
+		/// </summary>
+		private void ChangeConfiguration(string name)
+		{
+			const string BuildGroup = "{5EFC7975-14BC-11CF-9B2B-00AA00573819}";
+			if(!Solution.SolutionBuild.Names.Contains(name))
+			{
+				throw new ArgumentException("No configuration named " + name);
+			}
+			Solution.SolutionBuild.Active = Solution.SolutionBuild.Names.IndexOf(name);
+			Fire(Events.get_CommandEvents(BuildGroup, 684).AfterExecute, BuildGroup, 684, null, null);
 		}
 
 		/// <summary>

@@ -243,6 +243,45 @@ namespace DevEnv
 			}
 		}
 
+		/// <summary>
+		/// Tools > Options: the add-in's page in a dialog; OK saves it, Cancel drops it.
+		/// </summary>
+		public void ShowOptions()
+		{
+			Control page = (Control)ComRegistry.CreateObject("XUnity.TestStudioProperties");
+			EnvDTE.IDTToolsOptionsPage options = (EnvDTE.IDTToolsOptionsPage)page;
+			options.OnAfterCreated((EnvDTE.DTE)ComProxy.Wrap(_dte));
+			using(Form dialog = new Form())
+			{
+				Button ok = new Button();
+				Button cancel = new Button();
+				ok.Text = "OK";
+				ok.DialogResult = DialogResult.OK;
+				cancel.Text = "Cancel";
+				cancel.DialogResult = DialogResult.Cancel;
+				FlowLayoutPanel buttons = new FlowLayoutPanel();
+				buttons.Dock = DockStyle.Bottom;
+				buttons.FlowDirection = FlowDirection.RightToLeft;
+				buttons.Height = 36;
+				buttons.Controls.AddRange(new Control[] { cancel, ok });
+				page.Dock = DockStyle.Fill;
+				dialog.Text = "Options - X-Unity Test Studio";
+				dialog.ClientSize = new Size(420, 340);
+				dialog.Controls.Add(page);
+				dialog.Controls.Add(buttons);
+				dialog.AcceptButton = ok;
+				dialog.CancelButton = cancel;
+				if(DialogResult.OK == dialog.ShowDialog(this))
+				{
+					options.OnOK();
+				}
+				else
+				{
+					options.OnCancel();
+				}
+			}
+		}
+
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			if(null != _dte.AddIn && _dte.AddIn.Connected)

@@ -72,6 +72,35 @@ namespace DevEnv
 			Saved = true;
 		}
 
+		/// <summary>
+		/// Writes the persisting extensibility globals back into the .sln file.
+		/// </summary>
+		internal void SaveGlobals()
+		{
+			ArrayList lines = new ArrayList();
+			bool skip = false;
+			foreach(string line in File.ReadAllLines(FileName))
+			{
+				skip |= line.Contains("GlobalSection(ExtensibilityGlobals)");
+				if(line.Trim() == "EndGlobal" && 0 < Globals.Persisted.Count)
+				{
+					lines.Add("\tGlobalSection(ExtensibilityGlobals) = postSolution");
+					foreach(string name in Globals.Persisted)
+					{
+						lines.Add("\t\t" + name + " = " + Globals.get_VariableValue(name));
+					}
+					lines.Add("\tEndGlobalSection");
+				}
+				if(!skip)
+				{
+					lines.Add(line);
+				}
+				skip &= line.Trim() != "EndGlobalSection";
+			}
+			File.WriteAllLines(FileName, (string[])lines.ToArray(typeof(string)));
+			Saved = true;
+		}
+
 		internal void Close()
 		{
 			FileName = string.Empty;
@@ -124,7 +153,7 @@ namespace DevEnv
 	public class SolutionBuild
 	{
 		internal ArrayList Names = new ArrayList();
-		internal int Active;
+		internal int Active { get; set; }
 
 		public SolutionConfiguration ActiveConfiguration
 		{
@@ -164,12 +193,26 @@ namespace DevEnv
 		public string FullName { get; private set; }
 		internal string Directory { get { return Path.GetDirectoryName(FullName); } }
 
+		/// <summary>
+		/// The VC++ project of a .vcproj file.
+		/// </summary>
+		public object Object
+		{
+			get { return IsVC ? new VCProject(this, _file) : null; }
+		}
+
+		internal bool IsVC { get { return FullName.EndsWith(".vcproj", StringComparison.OrdinalIgnoreCase); } }
+
 		public CodeModel CodeModel
 		{
 			get
 			{
+				if(IsVC)
+				{
+					return new CodeModel(_dte, CodeModelLanguageConstants.vsCMLanguageVC, new string[0]);
+				}
 				// The compile items of an SDK project: its sources but those of its build folders.
-				return new CodeModel(_dte, System.IO.Directory.GetFiles(Directory, "*.cs", SearchOption.AllDirectories).Where(file =>
+				return new CodeModel(_dte, CodeModelLanguageConstants.vsCMLanguageCSharp, System.IO.Directory.GetFiles(Directory, "*.cs", SearchOption.AllDirectories).Where(file =>
 					!file.StartsWith(Path.Combine(Directory, "bin")) && !file.StartsWith(Path.Combine(Directory, "obj"))).ToArray());
 			}
 		}
