@@ -83,7 +83,10 @@ namespace DevEnv
 				case "Tools.Options": Form.ShowOptions(); break;
 				default: Commands.Find(CommandName).Run(CommandArgs); break;
 			}
-			Form.RefreshBars();
+			if(!Form.IsDisposed)
+			{
+				Form.RefreshBars();
+			}
 		}
 
 		public void OpenSolution(string fileName)
