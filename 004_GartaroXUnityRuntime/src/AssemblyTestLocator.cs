@@ -101,15 +101,7 @@ namespace Gartaro.XUnity.Runtime
 			}
 			instance.TraceMessage += new TraceDelegate(launcher.OnTestTraceOutput);
 
-			TestLauncher.SuiteInitalizationEventArgs initialized = new TestLauncher.SuiteInitalizationEventArgs(suite.Name);
-			try
-			{
-				instance.Initialize();
-			}
-			catch(Exception e)
-			{
-				initialized = new TestLauncher.SuiteInitalizationEventArgs(suite.Name, false, e);
-			}
+			TestLauncher.SuiteInitalizationEventArgs initialized = Outcome(suite.Name, new MethodInvoker(instance.Initialize));
 			launcher.OnSuiteInitialized(initialized);
 			if(!initialized.Succeeded)
 			{
@@ -126,16 +118,25 @@ namespace Gartaro.XUnity.Runtime
 			}
 
 			launcher.OnSuiteDeinitializing(suite.Name);
-			TestLauncher.SuiteInitalizationEventArgs deinitialized = new TestLauncher.SuiteInitalizationEventArgs(suite.Name);
+			launcher.OnSuiteDeinitialized(Outcome(suite.Name, new MethodInvoker(instance.Deinitialize)));
+		}
+
+		private delegate void MethodInvoker();
+
+		/// <summary>
+		/// Runs a suite's initialization or deinitialization; what it throws is a failure.
+		/// </summary>
+		private static TestLauncher.SuiteInitalizationEventArgs Outcome(string suiteName, MethodInvoker step)
+		{
 			try
 			{
-				instance.Deinitialize();
+				step();
 			}
 			catch(Exception e)
 			{
-				deinitialized = new TestLauncher.SuiteInitalizationEventArgs(suite.Name, false, e);
+				return new TestLauncher.SuiteInitalizationEventArgs(suiteName, false, e);
 			}
-			launcher.OnSuiteDeinitialized(deinitialized);
+			return new TestLauncher.SuiteInitalizationEventArgs(suiteName);
 		}
 
 		private void RunTest(TestSuite instance, TestSuiteInstance suite, TestInstance test, TestLauncher launcher)
