@@ -68,6 +68,21 @@ namespace Gartaro.XUnity.Tests
 		}
 
 		[Fact]
+		public void PopupNavigateOpensTheSourceOfTheSelectedCase()
+		{
+			using(Ide ide = new Ide())
+			{
+				ide.OpenExample();
+				ide.Tree.SelectedNode = ide.Node("Calculator.Tests.dll", "DivisionSuite", "Divides evenly (Bob Jones)");
+				ide.Dte.CommandBars["TestHierarcyPopup"].Controls[1].Execute();
+
+				DevEnv.Window editor = ide.Dte.Windows.Cast<DevEnv.Window>().Single(w => w.Object is DevEnv.TextWindow);
+				Assert.Equal(Path.Combine(Example.Folder, "Calculator.Tests", "ArithmeticSuite.cs"), ((DevEnv.TextWindow)editor.Object).FileName);
+				Assert.Equal(45, ((DevEnv.TextSelection)editor.Selection).CurrentLine);
+			}
+		}
+
+		[Fact]
 		public void RunTestsReportsResultsTasksAndStatus()
 		{
 			using(Ide ide = new Ide())
