@@ -35,8 +35,6 @@ namespace DevEnv
 	{
 		private ArrayList _elements = new ArrayList();
 
-		public int Count { get { return _elements.Count; } }
-
 		internal void AddMembers(SyntaxList<MemberDeclarationSyntax> members, string prefix, ProjectItem item)
 		{
 			foreach(MemberDeclarationSyntax member in members)
@@ -71,11 +69,6 @@ namespace DevEnv
 			CodeElement element = new CodeElement(name, prefix + name, kind, item, line);
 			_elements.Add(element);
 			return element;
-		}
-
-		public CodeElement Item(object index)
-		{
-			return (CodeElement)_elements[(int)index - 1];
 		}
 
 		public IEnumerator GetEnumerator()

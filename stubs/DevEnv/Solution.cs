@@ -116,11 +116,6 @@ namespace DevEnv
 
 		public int Count { get { return _projects.Count; } }
 
-		public Project Item(object index)
-		{
-			return (Project)_projects[(int)index - 1];
-		}
-
 		internal void Add(Project project) { _projects.Add(project); }
 		internal void Remove(Project project) { _projects.Remove(project); }
 

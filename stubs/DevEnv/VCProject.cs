@@ -44,7 +44,7 @@ namespace DevEnv
 		}
 	}
 
-	public class VCCollection : IStandIn, IEnumerable
+	public class VCCollection : IStandIn
 	{
 		internal ArrayList Items = new ArrayList();
 
@@ -54,11 +54,6 @@ namespace DevEnv
 		public object Item(object index)
 		{
 			return Items[(int)index - 1];
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return Items.GetEnumerator();
 		}
 	}
 

@@ -135,7 +135,7 @@ namespace DevEnv
 
 		public ContextAttribute Add(string AttributeName, string AttributeValue, vsContextAttributeType Type)
 		{
-			ContextAttribute attribute = new ContextAttribute(AttributeName, AttributeValue);
+			ContextAttribute attribute = new ContextAttribute(AttributeName);
 			_attributes.Add(attribute);
 			return attribute;
 		}
@@ -148,14 +148,12 @@ namespace DevEnv
 
 	public class ContextAttribute
 	{
-		public ContextAttribute(string name, string value)
+		public ContextAttribute(string name)
 		{
 			Name = name;
-			Value = value;
 		}
 
 		public string Name { get; private set; }
-		public object Value { get; private set; }
 	}
 
 	public class TaskList
@@ -188,7 +186,7 @@ namespace DevEnv
 		public TaskItem Add(string Category, string SubCategory, string Description, vsTaskPriority Priority,
 			object Icon, bool Checkable, string File, int Line, bool CanUserDelete, bool FlushItem)
 		{
-			TaskItem item = new TaskItem(this, Category, SubCategory, Description, File, Line);
+			TaskItem item = new TaskItem(this, Category, Description, File, Line);
 			_items.Add(item);
 			_dte.Form.RefreshTasks(_items);
 			return item;
@@ -210,18 +208,16 @@ namespace DevEnv
 	{
 		private TaskItems _items;
 
-		public TaskItem(TaskItems items, string category, string subCategory, string description, string fileName, int line)
+		public TaskItem(TaskItems items, string category, string description, string fileName, int line)
 		{
 			_items = items;
 			Category = category;
-			SubCategory = subCategory;
 			Description = description;
 			FileName = fileName;
 			Line = line;
 		}
 
 		public string Category { get; private set; }
-		public string SubCategory { get; private set; }
 		public string Description { get; private set; }
 		public string FileName { get; private set; }
 		public int Line { get; private set; }
@@ -267,8 +263,6 @@ namespace DevEnv
 		{
 			_dte = dte;
 		}
-
-		public int Count { get { return _panes.Count; } }
 
 		public OutputWindowPane Item(object index)
 		{
