@@ -266,10 +266,6 @@ namespace DevEnv
 
 		public OutputWindowPane Item(object index)
 		{
-			if(index is int)
-			{
-				return (OutputWindowPane)_panes[(int)index - 1];
-			}
 			foreach(OutputWindowPane pane in _panes)
 			{
 				if(pane.Name == (string)index)
