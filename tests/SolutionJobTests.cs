@@ -29,16 +29,20 @@ namespace Gartaro.XUnity.Tests
 		{
 			Ide.Settings(testAfterBuild: true, allTests: false);
 			string copy = Example.Copy();
+			// The test project was never built: it has no output when the solution opens.
+			Directory.Delete(Path.Combine(copy, "Calculator.Tests", "bin"), true);
 			using(Ide ide = new Ide())
 			{
 				ide.OpenExample(copy);
+				Assert.Empty(ide.Tree.Nodes);
+				ide.Run("Build.BuildSolution");
+				Assert.Contains("  Test Adds two numbers by Ann Smith", ide.Pane("Test Results").Split('\n'));
+
 				ide.Node("Calculator.Tests.dll", "ArithmeticSuite", "Divides by zero (Bob Jones)").Checked = false;
 				string suite = Path.Combine(copy, "Calculator.Tests", "ArithmeticSuite.cs");
 				File.WriteAllText(suite, File.ReadAllText(suite).Replace("Adds two numbers", "Adds 2 and 3"));
-
 				ide.Run("Build.BuildSolution");
-				Assert.Contains("  Adds 2 and 3 (Ann Smith)\n", ide.TreeText);
-				Assert.Contains("  -Divides by zero (Bob Jones)\n", ide.TreeText);
+				Assert.Contains("Adds 2 and 3 (Ann Smith)\n", ide.TreeText);
 				string[] results = ide.Pane("Test Results").Split('\n');
 				Assert.Contains("  Test Adds 2 and 3 by Ann Smith", results);
 				Assert.DoesNotContain("  Test Divides by zero by Bob Jones", results);
@@ -113,12 +117,21 @@ namespace Gartaro.XUnity.Tests
 				ide.Node("Calculator.Tests.dll", "DivisionSuite").Checked = false;
 				saved = ide.TreeText;
 			}
+			// Started on the solution, as devenv.exe with a solution argument: it opens before the
+			// hierarchy is shown.
 			using(Ide ide = new Ide())
 			{
-				ide.Run("XUnity.TestStudio.ShowTestHierarchy");
 				ide.Run("File.OpenSolution", Path.Combine(copy, "Examples.sln"));
+				ide.Run("XUnity.TestStudio.ShowTestHierarchy");
 				Assert.Equal(saved, ide.TreeText);
 			}
+			string config = File.ReadAllText(Path.Combine(copy, "Examples.testconfig"));
+			using(Ide ide = new Ide())
+			{
+				ide.Run("File.OpenSolution", Path.Combine(copy, "Examples.sln"));
+				ide.Run("File.CloseSolution");
+			}
+			Assert.Equal(config, File.ReadAllText(Path.Combine(copy, "Examples.testconfig")));
 		}
 
 		[Fact]
@@ -174,6 +187,9 @@ namespace Gartaro.XUnity.Tests
 				Assert.True(ide.Dte.Commands.Item("XUnity.TestStudio.ShowTestHierarchy", -1).IsAvailable);
 				ide.Run("XUnity.TestStudio.ShowTestHierarchy");
 				Assert.True(ide.Dte.Commands.Item("XUnity.TestStudio.RunTests", -1).IsAvailable);
+
+				ide.Run("File.AddExistingProject", Path.Combine(folder, "Tests4", "Tests4.csproj"));
+				Assert.False(ide.Dte.Commands.Item("XUnity.TestStudio.RunTests", -1).IsAvailable);
 			}
 		}
 

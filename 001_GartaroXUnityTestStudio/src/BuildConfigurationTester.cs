@@ -186,10 +186,10 @@ namespace Gartaro.XUnity.TestStudio {
     }
     
     /// <summary>
-    /// Builds the target collection for one project. It loads each target file and keeps only the
-    /// targets that loaded and hold tests. A project with none of them adds no map entry. Calling
-    /// this twice for the same unique name depends on how ProjectTargetsMapping.Add treats
-    /// duplicates.
+    /// Builds the target collection for one project. It loads each target file and keeps in the map
+    /// only the collection, which still holds every target created, including those that were
+    /// unloaded. A project with no target files adds no map entry. Calling this twice for the same
+    /// unique name depends on how ProjectTargetsMapping.Add treats duplicates.
     /// </summary>
     private void AddProjectTestTargets(IProjectAdapter projectAdapter, string configName) {      
       if ( projectAdapter.TargetFiles.Length > 0 ) {
@@ -198,18 +198,19 @@ namespace Gartaro.XUnity.TestStudio {
           TestTarget target = null;
           target = new TestTarget(projectAdapter.GetTargetPath(i), projectAdapter.Name,
             projectAdapter.UniqueName, configName);
+          // The target is added before Load, so a target that throws during loading or holds no
+          // tests still stays in the collection, only unloaded. The count check below therefore
+          // tests how many target files there were, not how many targets hold tests.
+          testTargetsCollection.Add(target);
           try {
             target.Load();
             if ( target.ContainedTests == null
                 || target.ContainedTests.TestSuites.Count == 0 ) //if target has no test inside, ignore it
             {
               target.Unload(); //release resource
+              // Setting this to null does not remove the target from the collection. Only the
+              // local reference is dropped.
               target = null;
-            }
-            else {
-              // Only a target that loaded and holds tests joins the collection, so the count
-              // check below counts targets with tests.
-              testTargetsCollection.Add(target);
             }
           }
           catch ( Exception e ) {

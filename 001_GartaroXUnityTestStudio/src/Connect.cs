@@ -371,6 +371,13 @@ namespace Gartaro.XUnity.TestStudio
 
 				// Register the events.
 				this.taskListEvents.TaskNavigated += this.taskItemNavigatedHandler;
+
+				// The hierarchy window must exist before a solution opens, so
+				// that the saved selection finds its tree.
+				if (!this.cmdLineMode) 
+				{
+					this.uiManager.HierarchyToolWindow.Show();
+				}
 			}
 			catch (Exception e) 
 			{
