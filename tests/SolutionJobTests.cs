@@ -48,7 +48,7 @@ namespace Gartaro.XUnity.Tests
 				Assert.DoesNotContain("  Test Divides by zero by Bob Jones", results);
 
 				ide.Run("Build.CleanSolution");
-				Assert.Equal(0, ide.Tree.Nodes.Count);
+				Assert.Empty(ide.Tree.Nodes);
 			}
 		}
 
