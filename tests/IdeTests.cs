@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Gartaro.XUnity.TestStudio;
 using Microsoft.Office.Core;
@@ -41,6 +43,9 @@ namespace Gartaro.XUnity.Tests
 			{
 				ide.OpenExample();
 				Assert.Equal("Test hierarchy built", ide.Dte.StatusBar.Text);
+				// The library's output holds no tests and is not kept; the never-built VC++ output is.
+				BuildConfigurationTester tester = (BuildConfigurationTester)typeof(Connect).GetField("configTester", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ide.Dte.AddIn.Object);
+				Assert.Equal(new[] { "Calculator.Tests\\Calculator.Tests.csproj", "Native\\Native.vcproj" }, ((IDictionary)tester.TestTargetMapping).Keys.Cast<string>().OrderBy(k => k));
 				Assert.Equal(new[] { "Calculator.Tests.dll" }, ide.Tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
 				Assert.Equal(new[] { "ArithmeticSuite", "DivisionSuite", "BrokenSetupSuite" }, ide.Node("Calculator.Tests.dll").Nodes.Cast<TreeNode>().Select(n => n.Text));
 				Assert.Equal(new[] { "Adds two numbers (Ann Smith)", "Adds a negative number (Ann Smith)", "Divides by zero (Bob Jones)" },

@@ -85,7 +85,8 @@ namespace Gartaro.XUnity.Tests
 		[Fact]
 		public void AddedAndRemovedProjectsUpdateTheHierarchy()
 		{
-			string second = TestProject(Example.Copy(), "Second");
+			string copy = Example.Copy();
+			string second = TestProject(copy, "Second");
 			using(Ide ide = new Ide())
 			{
 				ide.OpenExample();
@@ -93,6 +94,13 @@ namespace Gartaro.XUnity.Tests
 				Assert.Equal(new[] { "Calculator.Tests.dll", "Second.dll" }, ide.Tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
 				ide.Run("Project.Remove", "Second");
 				Assert.Equal(new[] { "Calculator.Tests.dll" }, ide.Tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+			}
+			// Started from the command line, the add-in shows no hierarchy window.
+			using(Ide ide = new Ide("/command \"XUnity.TestStudio.Uninstall UIOnly\""))
+			{
+				ide.Run("File.OpenSolution", Path.Combine(copy, "Examples.sln"));
+				ide.Run("File.AddExistingProject", second);
+				Assert.DoesNotContain(ide.Dte.Output.OutputWindowPanes.Cast<DevEnv.OutputWindowPane>(), p => p.Text.Contains("failed"));
 			}
 		}
 
@@ -140,18 +148,26 @@ namespace Gartaro.XUnity.Tests
 			string copy = Example.Copy();
 			string solution = Path.Combine(copy, "Examples.sln");
 			string config = Path.Combine(copy, "Examples.testconfig");
-			string selection, expected;
+			string selection, expansion, expected, expanded;
+			Func<string, string> state = name => System.Xml.Linq.XDocument.Load(config).Descendants().Single(e => e.Name.LocalName == name).Nodes().Aggregate("", (text, node) => text + node.ToString(System.Xml.Linq.SaveOptions.DisableFormatting)).Replace(" xmlns=\"http://schemas.example/teststudio\"", "");
+			Action<string, string> keep = (name, value) => File.WriteAllText(solution, File.ReadAllText(solution).Replace("EndGlobal\n",
+				"\tGlobalSection(ExtensibilityGlobals) = postSolution\n\t\t" + name + " = " + value + "\n\tEndGlobalSection\nEndGlobal\n"));
 			using(Ide ide = new Ide())
 			{
 				ide.OpenExample(copy);
 				ide.Node("Calculator.Tests.dll", "DivisionSuite").Checked = false;
 				expected = ide.TreeText;
 				ide.Run("File.CloseSolution");
-				selection = System.Xml.Linq.XDocument.Load(config).Descendants().Single(e => e.Name.LocalName == "selection").Nodes().Aggregate("", (text, node) => text + node.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+				selection = state("selection");
+				ide.Run("File.OpenSolution", solution);
+				ide.Node("Calculator.Tests.dll", "DivisionSuite").Checked = true;
+				ide.Node("Calculator.Tests.dll").Expand();
+				expanded = ide.TreeText;
+				ide.Run("File.CloseSolution");
+				expansion = state("expansionState");
 			}
 			File.Delete(config);
-			File.WriteAllText(solution, File.ReadAllText(solution).Replace("EndGlobal\n",
-				"\tGlobalSection(ExtensibilityGlobals) = postSolution\n\t\tSelectionState = " + selection.Replace(" xmlns=\"http://schemas.example/teststudio\"", "") + "\n\tEndGlobalSection\nEndGlobal\n"));
+			keep("SelectionState", selection);
 			using(Ide ide = new Ide())
 			{
 				ide.Run("XUnity.TestStudio.ShowTestHierarchy");
@@ -161,6 +177,14 @@ namespace Gartaro.XUnity.Tests
 				ide.Run("File.CloseSolution");
 			}
 			Assert.DoesNotContain("SelectionState", File.ReadAllText(solution));
+			// An expansion kept alone gives a configuration without profiles.
+			File.Delete(config);
+			keep("ExpansionState", expansion);
+			using(Ide ide = new Ide())
+			{
+				ide.Run("File.OpenSolution", solution);
+				Assert.Equal(expanded, ide.TreeText);
+			}
 		}
 
 		[Fact]

@@ -187,9 +187,9 @@ namespace Gartaro.XUnity.TestStudio {
     
     /// <summary>
     /// Builds the target collection for one project. It loads each target file and keeps in the map
-    /// only the collection, which still holds every target created, including those that were
-    /// unloaded. A project with no target files adds no map entry. Calling this twice for the same
-    /// unique name depends on how ProjectTargetsMapping.Add treats duplicates.
+    /// the collection of the targets that hold tests or failed to load, the latter unloaded. A
+    /// project with none of them adds no map entry. Calling this twice for the same unique name
+    /// depends on how ProjectTargetsMapping.Add treats duplicates.
     /// </summary>
     private void AddProjectTestTargets(IProjectAdapter projectAdapter, string configName) {      
       if ( projectAdapter.TargetFiles.Length > 0 ) {
@@ -198,9 +198,8 @@ namespace Gartaro.XUnity.TestStudio {
           TestTarget target = null;
           target = new TestTarget(projectAdapter.GetTargetPath(i), projectAdapter.Name,
             projectAdapter.UniqueName, configName);
-          // The target is added before Load, so a target that throws during loading or holds no
-          // tests still stays in the collection, only unloaded. The count check below therefore
-          // tests how many target files there were, not how many targets hold tests.
+          // The target is added before Load, so a target that throws during loading stays in the
+          // collection, only unloaded, and a later build reloads it.
           testTargetsCollection.Add(target);
           try {
             target.Load();
@@ -208,8 +207,7 @@ namespace Gartaro.XUnity.TestStudio {
                 || target.ContainedTests.TestSuites.Count == 0 ) //if target has no test inside, ignore it
             {
               target.Unload(); //release resource
-              // Setting this to null does not remove the target from the collection. Only the
-              // local reference is dropped.
+              testTargetsCollection.RemoveAt(testTargetsCollection.Count - 1);
               target = null;
             }
           }

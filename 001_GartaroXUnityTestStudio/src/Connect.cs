@@ -249,7 +249,7 @@ namespace Gartaro.XUnity.TestStudio
 				this.applicationObject = (_DTE) application;
 				this.addInInstance = (AddIn) addInInst;
 				
-				// Hook up the configuration change command while the UI is set up.
+				// Set up the UI once: the IDE unloads the add-in afterwards.
 				if (connectMode == Extensibility.ext_ConnectMode.ext_cm_UISetup) {
 					#region [dbg]
 					#if DEBUG
@@ -259,16 +259,6 @@ namespace Gartaro.XUnity.TestStudio
 					}
 					#endif
 					#endregion
-
-					// Fill up command events.
-					this.cmdChangeConfigEvents = (CommandEvents)
-						applicationObject.Events.get_CommandEvents(CmdBuildGroupGUID,
-						CmdChangeConfiguration);
-					this.cmdChangeConfigurationHandler =
-						new _dispCommandEvents_AfterExecuteEventHandler(
-						this.OnConfigurationChanges);
-					this.cmdChangeConfigEvents.AfterExecute +=
-						this.cmdChangeConfigurationHandler;
 
 					// Create the add-in's commands and its toolbar.
 					UIManager setupManager = new UIManager(applicationObject,
@@ -362,6 +352,16 @@ namespace Gartaro.XUnity.TestStudio
 					this.OnBuildDone);
 				this.buildEvents.OnBuildDone += buildDoneHandler;
 
+				// Fill up command events.
+				this.cmdChangeConfigEvents = (CommandEvents)
+					applicationObject.Events.get_CommandEvents(CmdBuildGroupGUID,
+					CmdChangeConfiguration);
+				this.cmdChangeConfigurationHandler =
+					new _dispCommandEvents_AfterExecuteEventHandler(
+					this.OnConfigurationChanges);
+				this.cmdChangeConfigEvents.AfterExecute +=
+					this.cmdChangeConfigurationHandler;
+
 				// Fill up task-list events into this scope.
 				this.taskListEvents = applicationObject.Events.get_TaskListEvents(
 					"{00000000-0000-0000-0000-000000000000}");
@@ -420,6 +420,13 @@ namespace Gartaro.XUnity.TestStudio
 		public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode,
 			ref System.Array custom) 
 		{
+			// An add-in that stopped loading early holds no user interface and
+			// no handlers to release.
+			if (this.uiManager == null) 
+			{
+				return;
+			}
+
 			try 
 			{
 				// Hide the command bars
@@ -804,10 +811,18 @@ namespace Gartaro.XUnity.TestStudio
 			this.uiManager.ProgressBar.Show(true);
 			this.configTester.OnTestExecutionProgress +=
 				new ProgressDelegate(this.ExecutionProgressHandler);
-			bool passed = this.configTester.RunTests(selection);
-			this.uiManager.ProgressBar.Show(false);
-			this.configTester.OnTestExecutionProgress -=
-				new ProgressDelegate(this.ExecutionProgressHandler);
+			bool passed;
+			try 
+			{
+				passed = this.configTester.RunTests(selection);
+			}
+			finally 
+			{
+				this.uiManager.ProgressBar.Show(false);
+				this.configTester.OnTestExecutionProgress -=
+					new ProgressDelegate(this.ExecutionProgressHandler);
+				Cursor.Current = Cursors.Default;
+			}
 			
 			// Display local test execution status after tests running.
 			if (passed) 
@@ -818,7 +833,6 @@ namespace Gartaro.XUnity.TestStudio
 			{
 				this.uiManager.DisplayStatusBarMessage("strMsgSomeTestsFailed");
 			}
-			Cursor.Current = Cursors.Default;
 		}
 
 		/// <summary>

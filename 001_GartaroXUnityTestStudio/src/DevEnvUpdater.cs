@@ -227,6 +227,7 @@ namespace Gartaro.XUnity.TestStudio
 			}
 
 			object dir = rk.GetValue(VAL_INSTALLDIR);
+			rk.Close();
 
 			// The development environment is not installed on the target machine: 
 			// it must solely because the MSI merge module failed.
@@ -250,6 +251,7 @@ namespace Gartaro.XUnity.TestStudio
 				// Waiting keeps the help removal that follows from running while devenv still has
 				// the add-in loaded. It also keeps the 7.0 and 7.1 cleanups one after the other.
 				p.WaitForExit();
+				p.Close();
 				return true;
 			}
 
@@ -268,8 +270,10 @@ namespace Gartaro.XUnity.TestStudio
 				{
 					return false;
 				}
+				rk.Close();
 				return true;
 			}
+			rk.Close();
 			return true;
 		}
 
@@ -291,6 +295,7 @@ namespace Gartaro.XUnity.TestStudio
 			// A missing value reads as the empty default, so an absent value and an empty one both
 			// raise InstallException.
 			string dir = rk.GetValue(VAL_INSTALLDIR, string.Empty).ToString();
+			rk.Close();
 
 			// No installed IDE for the desired version?
 			if (string.Empty == dir) 
@@ -394,6 +399,11 @@ namespace Gartaro.XUnity.TestStudio
 					Marshal.ReleaseComObject(register);
 					register = null;
 				}
+				if (plugin != null) 
+				{
+					Marshal.ReleaseComObject(plugin);
+					plugin = null;
+				}
 				if (session != null) 
 				{
 					Marshal.ReleaseComObject(session);
@@ -471,6 +481,11 @@ namespace Gartaro.XUnity.TestStudio
 				{
 					Marshal.ReleaseComObject(register);
 					register = null;
+				}
+				if (plugin != null) 
+				{
+					Marshal.ReleaseComObject(plugin);
+					plugin = null;
 				}
 				if (session != null) 
 				{

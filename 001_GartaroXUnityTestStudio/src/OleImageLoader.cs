@@ -104,7 +104,10 @@ namespace Gartaro.XUnity.TestStudio {
 					}
 				}
 			}
-			return (stdole.IPictureDisp) GetIPictureDispFromPicture(maskedImage);
+			// The picture holds its own copy of the bitmap, so the mask image can go.
+			stdole.IPictureDisp mask = (stdole.IPictureDisp) GetIPictureDispFromPicture(maskedImage);
+			maskedImage.Dispose();
+			return mask;
 		}
 	}
 	#endregion

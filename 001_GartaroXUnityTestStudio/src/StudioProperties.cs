@@ -46,6 +46,7 @@ namespace Gartaro.XUnity.TestStudio
 				defaultValue = false;
 				booleanData = optionsKey.GetValue(DisplayLoadingErrorsValueName, defaultValue);
 				_displayLoadErrors = bool.Parse(booleanData.ToString());
+				optionsKey.Close();
 			}
 			else
 			{

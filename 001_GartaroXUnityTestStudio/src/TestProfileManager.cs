@@ -89,6 +89,7 @@ namespace Gartaro.XUnity.TestStudio
 					Assembly execAssembly = Assembly.GetExecutingAssembly();
 					Stream schemaStream = execAssembly.GetManifestResourceStream(SCHEMA_RESOURCE_NAME);
 					_serializationSchema = XmlSchema.Read(schemaStream, null);
+					schemaStream.Close();
 				}
 				return _serializationSchema;
 			}
@@ -143,11 +144,12 @@ namespace Gartaro.XUnity.TestStudio
 			// Skips the wrapper node the serializer positions on before this custom content.
 			reader.Read();
 			reader.ReadStartElement(TestProfileXmlLiterals.ElementNames.ProfileData, TestProfileXmlLiterals.Namespace);
+			// An empty collection is written as one empty element, with no end tag to read.
+			bool emptyCollection = reader.IsEmptyElement;
 			reader.ReadStartElement(TestProfileXmlLiterals.ElementNames.ProfileCollection);
 			
-			// Reads profile entries until the end of the collection element; an empty collection
-			// leaves the loop straight away.
-			while(XmlNodeType.EndElement != reader.NodeType)
+			// Reads profile entries until the end of the collection element.
+			while(!emptyCollection && XmlNodeType.EndElement != reader.NodeType)
 			{							
 				reader.ReadStartElement(TestProfileXmlLiterals.ElementNames.ProfileEntry);
 					
@@ -163,7 +165,10 @@ namespace Gartaro.XUnity.TestStudio
 				reader.ReadEndElement();
 			}
 			
-			reader.ReadEndElement();
+			if(!emptyCollection)
+			{
+				reader.ReadEndElement();
+			}
 			
 			
 			// The expansion state must follow the collection, matching the order WriteXml uses.

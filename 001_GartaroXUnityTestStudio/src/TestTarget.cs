@@ -151,7 +151,12 @@ namespace Gartaro.XUnity.TestStudio
         {
             CheckIfDisposed();
 
-            // Unlike Reload, nothing is unloaded first and OnTargetUnloaded is not raised.
+            // Unlike Reload, OnTargetUnloaded is not raised; only the sandbox of an earlier load
+            // is released first.
+            if( _sandBox != null )
+            {
+                _sandBox.Dispose();
+            }
             ReloadTarget();
         }
 

@@ -628,11 +628,15 @@ namespace Gartaro.XUnity.TestStudio
 		{
 			AttachTargetCollectionEvents(targets);
 
-			// Cycle through all the targets
-            foreach(TestTarget t in targets)
+			// Without a tree, the targets wait for Rebind when the window is shown.
+			if(null != _treeControl)
 			{
-				TestTargetTreeNode node = FindTargetNode(t);
-				RefreshTargetDisplay(ref node, t);
+				// Cycle through all the targets
+				foreach(TestTarget t in targets)
+				{
+					TestTargetTreeNode node = FindTargetNode(t);
+					RefreshTargetDisplay(ref node, t);
+				}
 			}
 		}
 	
@@ -755,9 +759,12 @@ namespace Gartaro.XUnity.TestStudio
 			// Add events
 			AttachTargetEvents(target);
 		
-			TestTargetTreeNode node = FindTargetNode(target);
+			if(null != _treeControl)
+			{
+				TestTargetTreeNode node = FindTargetNode(target);
 
-			RefreshTargetDisplay(ref node, target);
+				RefreshTargetDisplay(ref node, target);
+			}
 		}
 	
 		private void TargetRemovedHandler(TestTarget target)

@@ -315,16 +315,16 @@ namespace Gartaro.XUnity.TestStudio
 		/// </summary>
 		public void ShowCommandBars()
 		{
-			// Nothing happens when the bar is already cached, so calling this on a visible bar is
+			// A cached bar is only made visible again, so calling this on a visible bar is
 			// harmless.
 			if (_commandBar == null) 
 			{
 				_commandBar = FindCommandBar();
 				if (_commandBar == null) 
 					this.CreateCommandBars();
-
-				_commandBar.Visible = true;
 			}
+
+			_commandBar.Visible = true;
 		}
 					
 		#endregion

@@ -393,6 +393,7 @@ namespace Gartaro.XUnity.TestStudioUI
 				// value actually changes.
 				checkAllTests.Enabled= TestAfterBuild;
 				checkDisplayLoadErrors.Enabled= true;
+				key.Close();
 
 			}
 			else
@@ -417,6 +418,7 @@ namespace Gartaro.XUnity.TestStudioUI
 				key.SetValue(TestAfterBuildValueName, TestAfterBuild);
 				key.SetValue(DisplayLoadingErrorsValueName, DisplayLoadingErrors);
 				key.SetValue(AllTestsAfterBuildValueName, AllTestsAfterBuild);
+				key.Close();
 
 			}
 		}

@@ -83,8 +83,10 @@ namespace Gartaro.XUnity.UnitTestDevelopmentKit
          */
         protected void Trace(string message)
         {
-            // With no subscribers, tracing is silently skipped.
-            if (null != m_TraceDelegate) m_TraceDelegate(message);
+            // With no subscribers, tracing is silently skipped. The field is read once, so a
+            // subscriber leaving on another thread cannot make it null in between.
+            TraceDelegate trace = m_TraceDelegate;
+            if (null != trace) trace(message);
         }
     }
 }

@@ -50,14 +50,17 @@ namespace DevEnv
 
 		/// <summary>
 		/// Creates the add-in from its ProgId and connects it as the IDE does at start-up; the
-		/// stand-in keeps no command table, so the add-in sets up its UI at every start.
+		/// stand-in keeps no command table, so the add-in sets up its UI at every start, in an
+		/// instance that is unloaded before a new one is loaded for the session.
 		/// </summary>
 		public void LoadAddIn()
 		{
 			AddIn = new AddIn(this, ComRegistry.CreateObject(AddIn.ProgId));
 			Array custom = new object[0];
+			((IDTExtensibility2)AddIn.Object).OnConnection(ComProxy.Wrap(this), ext_ConnectMode.ext_cm_UISetup, ComProxy.Wrap(AddIn), ref custom);
+			AddIn.Disconnect(ext_DisconnectMode.ext_dm_UISetupComplete);
+			AddIn = new AddIn(this, ComRegistry.CreateObject(AddIn.ProgId));
 			IDTExtensibility2 addIn = (IDTExtensibility2)AddIn.Object;
-			addIn.OnConnection(ComProxy.Wrap(this), ext_ConnectMode.ext_cm_UISetup, ComProxy.Wrap(AddIn), ref custom);
 			addIn.OnConnection(ComProxy.Wrap(this), ext_ConnectMode.ext_cm_Startup, ComProxy.Wrap(AddIn), ref custom);
 			addIn.OnStartupComplete(ref custom);
 			Form.RefreshBars();
@@ -300,7 +303,7 @@ namespace DevEnv
 					throw new ArgumentException("A command named " + fullName + " already exists.");
 				}
 			}
-			Command added = new Command(_dte, fullName, ButtonText, AddInInstance);
+			Command added = new Command(_dte, fullName, ButtonText);
 			_commands.Add(added);
 			return added;
 		}
@@ -326,17 +329,18 @@ namespace DevEnv
 		}
 	}
 
+	/// <summary>
+	/// A command of the add-in, which runs in the add-in instance loaded now.
+	/// </summary>
 	public class Command
 	{
 		private DTE _dte;
-		private AddIn _addIn;
 
-		public Command(DTE dte, string name, string buttonText, AddIn addIn)
+		public Command(DTE dte, string name, string buttonText)
 		{
 			_dte = dte;
 			Name = name;
 			ButtonText = buttonText;
-			_addIn = addIn;
 		}
 
 		public string Name { get; private set; }
@@ -349,13 +353,13 @@ namespace DevEnv
 		{
 			get
 			{
-				if(!_addIn.Connected)
+				if(!_dte.AddIn.Connected)
 				{
 					return false;
 				}
 				vsCommandStatus status = vsCommandStatus.vsCommandStatusSupported;
 				object text = null;
-				((IDTCommandTarget)_addIn.Object).QueryStatus(Name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
+				((IDTCommandTarget)_dte.AddIn.Object).QueryStatus(Name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
 				return 0 != (status & vsCommandStatus.vsCommandStatusEnabled);
 			}
 		}
@@ -389,7 +393,7 @@ namespace DevEnv
 			object varIn = 0 == args.Length ? null : args;
 			object varOut = null;
 			bool handled = false;
-			((IDTCommandTarget)_addIn.Object).Exec(Name, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
+			((IDTCommandTarget)_dte.AddIn.Object).Exec(Name, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
 		}
 	}
 
