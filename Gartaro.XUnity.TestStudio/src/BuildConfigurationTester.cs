@@ -195,8 +195,7 @@ namespace Gartaro.XUnity.TestStudio {
       if ( projectAdapter.TargetFiles.Length > 0 ) {
         TestTargetCollection testTargetsCollection = new TestTargetCollection();
         for ( int i = 0; i < projectAdapter.TargetFiles.Length; ++i ) {
-          TestTarget target = null;
-          target = new TestTarget(projectAdapter.GetTargetPath(i), projectAdapter.Name,
+          TestTarget target = new TestTarget(projectAdapter.GetTargetPath(i), projectAdapter.Name,
             projectAdapter.UniqueName, configName);
           // The target is added before Load, so a target that throws during loading stays in the
           // collection, only unloaded, and a later build reloads it.

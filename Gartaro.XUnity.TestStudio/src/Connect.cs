@@ -353,7 +353,7 @@ namespace Gartaro.XUnity.TestStudio
 				this.buildEvents.OnBuildDone += buildDoneHandler;
 
 				// Fill up command events.
-				this.cmdChangeConfigEvents = (CommandEvents)
+				this.cmdChangeConfigEvents =
 					applicationObject.Events.get_CommandEvents(CmdBuildGroupGUID,
 					CmdChangeConfiguration);
 				this.cmdChangeConfigurationHandler =
@@ -1394,7 +1394,7 @@ namespace Gartaro.XUnity.TestStudio
 				if (conf.Profiles.Contains("@default"))
 				{
 					this.uiManager.HierarchyToolWindow.ActiveSelection =
-						(SolutionTestSelection) conf.Profiles[
+						conf.Profiles[
 						"@default"];
 				}
 				TreeExpansionStatus tree = new TreeExpansionStatus();

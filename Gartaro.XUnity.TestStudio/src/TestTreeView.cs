@@ -286,7 +286,7 @@ namespace Gartaro.XUnity.TestStudio
 				
 				// at certain conditions this step fails and THROWS com exception.
 				_window = _DTEInstance.Windows.CreateToolWindow(_AddInInstance, 
-					HostProgID, (string)_resManager.GetString(WindowTitleResName), WindowGUID, ref controlObject);
+					HostProgID, _resManager.GetString(WindowTitleResName), WindowGUID, ref controlObject);
 
 				// Add dynamic help support, if not already done by system
 				bool foundContextEntry = false;
@@ -464,9 +464,9 @@ namespace Gartaro.XUnity.TestStudio
 			// Node CustomData holds the model object's hash code; a case node's parent is its
 			// suite node, and the suite's parent is its target node.
 			int caseHashCode = (int)node.CustomData;
-			CustomNodeBase parentSuiteNode = (CustomNodeBase)(((System.Windows.Forms.TreeNode)node).Parent);
+			CustomNodeBase parentSuiteNode = (CustomNodeBase)node.Parent;
 			int suiteHashCode = (int)parentSuiteNode.CustomData;
-			CustomNodeBase parentTargetNode = (CustomNodeBase)(((System.Windows.Forms.TreeNode)parentSuiteNode).Parent);
+			CustomNodeBase parentTargetNode = (CustomNodeBase)parentSuiteNode.Parent;
 			int targetHashCode = (int)parentTargetNode.CustomData;
 
 			TestTarget target = _model.FindTargetByHashCode(targetHashCode);
@@ -506,7 +506,7 @@ namespace Gartaro.XUnity.TestStudio
 		private void SuiteNodeSelectedHandler(CustomNodeBase node)
 		{
 			int suiteHashCode = (int)node.CustomData;
-			CustomNodeBase parentNode = (CustomNodeBase)((System.Windows.Forms.TreeNode)node).Parent;
+			CustomNodeBase parentNode = (CustomNodeBase)node.Parent;
 			int targetHashCode = (int)parentNode.CustomData;
 
 			TestTarget target = _model.FindTargetByHashCode(targetHashCode);
@@ -567,7 +567,7 @@ namespace Gartaro.XUnity.TestStudio
 			}
 
 			int suiteHashCode = (int)node.CustomData;
-			CustomNodeBase parentNode = (CustomNodeBase)((System.Windows.Forms.TreeNode)node).Parent;
+			CustomNodeBase parentNode = (CustomNodeBase)node.Parent;
 			int targetHashCode = (int)parentNode.CustomData;
 			
 			TestTarget target = _model.FindTargetByHashCode(targetHashCode);
@@ -593,9 +593,9 @@ namespace Gartaro.XUnity.TestStudio
 			}
 
 			int caseHashCode = (int)node.CustomData;
-			CustomNodeBase parentSuiteNode = (CustomNodeBase)(((System.Windows.Forms.TreeNode)node).Parent);
+			CustomNodeBase parentSuiteNode = (CustomNodeBase)node.Parent;
 			int suiteHashCode = (int)parentSuiteNode.CustomData;
-			CustomNodeBase parentTargetNode = (CustomNodeBase)(((System.Windows.Forms.TreeNode)parentSuiteNode).Parent);
+			CustomNodeBase parentTargetNode = (CustomNodeBase)parentSuiteNode.Parent;
 			int targetHashCode = (int)parentTargetNode.CustomData;
 
 			TestTarget target = _model.FindTargetByHashCode(targetHashCode);

@@ -663,7 +663,7 @@ namespace Gartaro.XUnity.TestStudio
 						_commandBar.Controls[1].Delete(false);
 					}
 				}
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(_commandBar as object);
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(_commandBar);
 				_commandBar = null;
 				// The bar is looked up again by name for removal because the cached reference has
 				// just been released.
@@ -682,7 +682,7 @@ namespace Gartaro.XUnity.TestStudio
 					try 
 					{
 						// releases all objects created outside of VS.NET DTE
-						Marshal.ReleaseComObject(_commandBar as object);
+						Marshal.ReleaseComObject(_commandBar);
 					}
 					catch (Exception)
 					{
@@ -768,7 +768,7 @@ namespace Gartaro.XUnity.TestStudio
 			{
 				// Created as a temporary popup (last argument true), so it is not kept between IDE
 				// sessions.
-				popupCommandBar = (CommandBar)((CommandBars) _DTEInstance.CommandBars).Add(PopupCommandBarName, MsoBarPosition.msoBarPopup, false, true);
+				popupCommandBar = ((CommandBars) _DTEInstance.CommandBars).Add(PopupCommandBarName, MsoBarPosition.msoBarPopup, false, true);
 
 				try 
 				{
@@ -790,12 +790,12 @@ namespace Gartaro.XUnity.TestStudio
 						// Mono has no OLE picture conversion; the button then keeps only its caption.
 						try
 						{
-							navigateButton.Picture = (IPictureDisp)PictureConverter.IPictureDispFromImage(
+							navigateButton.Picture = PictureConverter.IPictureDispFromImage(
 								image);
 							// The cast assumes the embedded resource decodes to a Bitmap, which a .bmp
 							// stream does.
 							Bitmap bitmap = (Bitmap)image;
-							navigateButton.Mask = (IPictureDisp)PictureConverter.CreateMaskFromBitmap(bitmap);
+							navigateButton.Mask = PictureConverter.CreateMaskFromBitmap(bitmap);
 						}
 						catch (NotImplementedException)
 						{
