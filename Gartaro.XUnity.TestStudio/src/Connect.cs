@@ -1329,7 +1329,7 @@ namespace Gartaro.XUnity.TestStudio
 				// Create configuration that holds selection state
 				SolutionTestConfiguration conf = new SolutionTestConfiguration(
 					this.uiManager.HierarchyToolWindow.ExpansionStatus.State);
-				conf.Profiles.Add("@default", 
+				conf.Profiles.Add(TestProfileManager.DefaultProfileName, 
 					this.uiManager.HierarchyToolWindow.ActiveSelection);
 
 				// Save the configuration file with profiles in it.
@@ -1359,7 +1359,7 @@ namespace Gartaro.XUnity.TestStudio
 				prof.State = selectionState;
 				SolutionTestConfiguration conf = 
 					new SolutionTestConfiguration(expansionState);
-				conf.Profiles.Add("@default", 
+				conf.Profiles.Add(TestProfileManager.DefaultProfileName, 
 					prof);
 
 				// Save the configuration file with profiles in it.
@@ -1391,11 +1391,11 @@ namespace Gartaro.XUnity.TestStudio
 				}
 				SolutionTestConfiguration conf = 
 					TestProfileManager.LoadConfiguration(sln);
-				if (conf.Profiles.Contains("@default"))
+				if (conf.Profiles.Contains(TestProfileManager.DefaultProfileName))
 				{
 					this.uiManager.HierarchyToolWindow.ActiveSelection =
 						conf.Profiles[
-						"@default"];
+						TestProfileManager.DefaultProfileName];
 				}
 				TreeExpansionStatus tree = new TreeExpansionStatus();
 				tree.State = conf.TreeExpansionStatus;

@@ -783,7 +783,7 @@ namespace Gartaro.XUnity.TestStudio
 												CmdNameResourceIDs.NavigateItemResName);
 				
 					Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(
-											"Gartaro.XUnity.TestStudio.navigate.bmp");
+											ManifestResourceNames.NavigateBitmap);
 					try 
 					{
 						Image image = Image.FromStream(stream);
