@@ -19,7 +19,7 @@ namespace Gartaro.XUnity.TestStudio {
 	///////////////////////////////////////////////////////////////////////////////
 	#endregion
 
-	#region [rgn] UIManager
+	#region [rgn] OleImageLoader
 
 	/// <summary>
 	/// Provides method to load a picture in a Win32 format through the Ole

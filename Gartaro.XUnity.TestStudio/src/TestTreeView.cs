@@ -842,17 +842,17 @@ namespace Gartaro.XUnity.TestStudio
 		{
             TestSuiteTreeNode suiteNode;
             int suiteIndex;
-            foreach(Gartaro.XUnity.Runtime.TestSuiteInstance t in target.ContainedTests.TestSuites)
+            foreach(Gartaro.XUnity.Runtime.TestSuiteInstance suite in target.ContainedTests.TestSuites)
             {
-                suiteIndex = targetNode.TestSuiteNodes.Add(t.Name,t.GetHashCode());
+                suiteIndex = targetNode.TestSuiteNodes.Add(suite.Name,suite.GetHashCode());
                 suiteNode = targetNode.TestSuiteNodes[suiteIndex];
 
                 // populate tests
-                foreach(Gartaro.XUnity.Runtime.TestInstance t1 in t.Tests)
+                foreach(Gartaro.XUnity.Runtime.TestInstance test in suite.Tests)
                 {
                     suiteNode.TestCaseNodes.Add(
-                        string.Format(TestCasePattern,t1.TestName,t1.DeveloperName),
-                        t1.GetHashCode());
+                        string.Format(TestCasePattern,test.TestName,test.DeveloperName),
+                        test.GetHashCode());
                 }
 
 			}

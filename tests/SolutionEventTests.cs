@@ -9,11 +9,11 @@ using Xunit;
 namespace Gartaro.XUnity.Tests
 {
 	/// <summary>
-	/// Build, configuration, project, profile, trial and options jobs of the add-in in the stand-in IDE.
+	/// Build, configuration, project, profile, trial and options handling of the add-in in the stand-in IDE.
 	/// </summary>
-	public class SolutionJobTests
+	public class SolutionEventTests
 	{
-		public SolutionJobTests()
+		public SolutionEventTests()
 		{
 			Ide.Settings();
 		}
